@@ -233,7 +233,7 @@ namespace Melbelor.ZAF.Activity.Service.DataClasses_1
             // Check that we have not missed the last burst
             if (bInsidePeak)
             {
-                long lDuration = Data.ActivityValues.Count - 1 - lActivityPeakStart;
+                long lDuration = Data.ActivityValues.Count - lActivityPeakStart;
                 lstBursts.Add (new System.Tuple<long, long> (lActivityPeakStart + this.StartFrame, lDuration));
             }
 

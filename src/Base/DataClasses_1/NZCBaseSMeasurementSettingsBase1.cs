@@ -1,0 +1,9 @@
+using System;
+
+namespace Melbelor.ZAF.Base.Service.DataClasses_1
+{
+    [Serializable]
+    public class NZCBaseSMeasurementSettingsBase1
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Melbelor.ZAF.Base.Service
+{
+    public delegate void DebugLogFunction (string strMessage);
+}

@@ -1,0 +1,8 @@
+namespace Melbelor.ZAF.Base.Service
+{
+    public enum MeasurementAcquisitionStatus
+    {
+        NotAcquired,
+        Acquired
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melbelor.ZAF.Base.Service
+{
+    public enum ShapeType
+    {
+        Rectangle,
+        Ellipse,
+        Polygon
+    }
+}
