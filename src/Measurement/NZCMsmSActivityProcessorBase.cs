@@ -3,7 +3,6 @@ using Melbelor.ZAF.Base.Service.DataClasses_1;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -131,35 +130,46 @@ namespace Melbelor.ZAF.Measurement.Service
         private static List<int> GetShapePixels (NZCBaseSMeasurementBase1 measurement, int iWidth, int iHeight)
         {
             List<int> lstPixels = new List<int> ();
-            using (GraphicsPath path = new GraphicsPath ())
+            for (int y = 0; y < iHeight; y++)
             {
-                switch (measurement.ShapeType)
+                for (int x = 0; x < iWidth; x++)
                 {
-                    case ShapeType.Rectangle:
-                        path.AddRectangle (measurement.ShapeBounds);
-                        break;
-                    case ShapeType.Ellipse:
-                        path.AddEllipse (measurement.ShapeBounds);
-                        break;
-                    case ShapeType.Polygon:
-                        path.AddPolygon (measurement.ShapePoints.ToArray ());
-                        break;
-                }
-
-                Rectangle rectScan = Rectangle.Intersect (Rectangle.Ceiling (path.GetBounds ()), new Rectangle (0, 0, iWidth, iHeight));
-                for (int y = rectScan.Top; y < rectScan.Bottom; y++)
-                {
-                    for (int x = rectScan.Left; x < rectScan.Right; x++)
+                    if (IsInsideShape (measurement, x + 0.5, y + 0.5))
                     {
-                        if (path.IsVisible (x + 0.5f, y + 0.5f))
-                        {
-                            lstPixels.Add (y * iWidth + x);
-                        }
+                        lstPixels.Add (y * iWidth + x);
                     }
                 }
             }
 
             return lstPixels;
+        }
+
+        private static bool IsInsideShape (NZCBaseSMeasurementBase1 measurement, double dX, double dY)
+        {
+            Rectangle rectBounds = measurement.ShapeBounds;
+            switch (measurement.ShapeType)
+            {
+                case ShapeType.Rectangle:
+                    return dX >= rectBounds.Left && dX < rectBounds.Right && dY >= rectBounds.Top && dY < rectBounds.Bottom;
+                case ShapeType.Ellipse:
+                    double dNormX = (dX - rectBounds.Left - rectBounds.Width / 2.0) / (rectBounds.Width / 2.0);
+                    double dNormY = (dY - rectBounds.Top - rectBounds.Height / 2.0) / (rectBounds.Height / 2.0);
+                    return dNormX * dNormX + dNormY * dNormY <= 1.0;
+                default:
+                    // Polygon: inside when a ray to the right crosses its edges an odd number of times
+                    bool bInside = false;
+                    List<Point> lstPoints = measurement.ShapePoints;
+                    for (int i = 0, j = lstPoints.Count - 1; i < lstPoints.Count; j = i++)
+                    {
+                        if ((lstPoints[i].Y > dY) != (lstPoints[j].Y > dY) &&
+                            dX < lstPoints[j].X + (dY - lstPoints[j].Y) * (lstPoints[i].X - lstPoints[j].X) / (double)(lstPoints[i].Y - lstPoints[j].Y))
+                        {
+                            bInside = !bInside;
+                        }
+                    }
+
+                    return bInside;
+            }
         }
     }
 }
