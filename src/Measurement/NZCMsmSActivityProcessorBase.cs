@@ -45,9 +45,6 @@ namespace Melbelor.ZAF.Measurement.Service
             int iFrame = 0;
             foreach (Bitmap bmpFrame in frames)
             {
-                if (iFrame > iLastFrame)
-                    break;
-
                 double[] arrGreyValues = GetGreyValues (bmpFrame);
                 if (lstShapePixels == null)
                 {
@@ -64,6 +61,8 @@ namespace Melbelor.ZAF.Measurement.Service
 
                 arrPreviousGreyValues = arrGreyValues;
                 iFrame++;
+                if (iFrame > iLastFrame)
+                    break;
             }
 
             // Calculate the results of the measurements whose frames were all seen
