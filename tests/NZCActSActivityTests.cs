@@ -185,6 +185,9 @@ namespace Melbelor.ZAF.Activity.Service.Tests
             Directory.CreateDirectory (strFolder);
             try
             {
+                // No data file yet
+                Assert.False (subject.Trial.LoadMeasurementData (strFolder));
+
                 Assert.True (subject.Trial.SaveMeasurementData (strFolder));
                 measurement.ResetStateToNotAcquired ();
 

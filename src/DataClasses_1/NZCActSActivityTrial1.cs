@@ -148,11 +148,12 @@ namespace Melbelor.ZAF.Activity.Service.DataClasses_1
             bool fResult = true;
 
             string savePath = Path.Combine (strDataFolder, ID.ToString () + NZCTxtStrings.DataFileExtension);
-            FileStream fStream = new FileStream (savePath, FileMode.Open, FileAccess.Read);
+            FileStream fStream = null;
             IFormatter formatter = new BinaryFormatter ();
             formatter.Binder = new MeasurementDataBinder ();
             try
             {
+                fStream = new FileStream (savePath, FileMode.Open, FileAccess.Read);
                 m_measurementData = (NZCActSActivityTrialMeasurementData1)formatter.Deserialize (fStream);
             }
             catch
@@ -161,8 +162,11 @@ namespace Melbelor.ZAF.Activity.Service.DataClasses_1
             }
             finally
             {
-                fStream.Close ();
-                fStream = null;
+                if (fStream != null)
+                {
+                    fStream.Close ();
+                    fStream = null;
+                }
             }
 
             // Attach the data to the measurements
